@@ -17,7 +17,7 @@ namespace Tellalio.App.Tests
     public class WechatClientTests
     {
         // Answers are computed from each request, so the asserts see what crossed the wire.
-        private class CountingService : WechatRpcService.WechatRpcServiceBase
+        private class RequestEchoService : WechatRpcService.WechatRpcServiceBase
         {
             public override Task<UserInfosMsg> GetUserInfos(AppidOpenidsMsg request, ServerCallContext context)
             {
@@ -43,7 +43,7 @@ namespace Tellalio.App.Tests
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, 0, o => o.Protocols = HttpProtocols.Http2));
             builder.Services.AddGrpc();
             await using var app = builder.Build();
-            app.MapGrpcService<CountingService>();
+            app.MapGrpcService<RequestEchoService>();
             await app.StartAsync();
 
             using var provider = new ServiceCollection().AddWechatRpcService(app.Urls.Single()).BuildServiceProvider();
